@@ -1,4 +1,5 @@
 using MelviLix.WebApi.Cors;
+using MelviLix.WebApi.Middleware;
 
 namespace MelviLix.WebApi;
 

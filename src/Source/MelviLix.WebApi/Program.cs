@@ -11,7 +11,11 @@ class Program
     private static void Main(string[] args)
     {
         var builder = WebApplication.CreateBuilder(args);
+        builder.Services.AddMelviLixWebApiWithPostgre(builder.Configuration);
         var app = builder.Build();
+        app.RunStartupTasks().GetAwaiter().GetResult();
+        app.UseMelviLixOpenCORS();
+        app.UseMelviLixMiddleware();
         app.Run();
     }
 }
