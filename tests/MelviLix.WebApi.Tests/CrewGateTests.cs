@@ -1,0 +1,81 @@
+using MelviLix.WebApi.Context;
+using MelviLix.WebApi.Jwt;
+using Microsoft.Extensions.Options;
+using System.IdentityModel.Tokens.Jwt;
+using System.Net;
+using System.Net.Http.Headers;
+
+namespace MelviLix.WebApi.Tests;
+
+public class CrewGateTests
+{
+    private static string Token(string role) => TestApp.Get<ITokenHandler>().CreateToken("user-1", role);
+
+    private static async Task<HttpStatusCode> GetAsync(string? token)
+    {
+        var request = new HttpRequestMessage(HttpMethod.Get, "/");
+        if (token != null) request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
+        return (await TestApp.Factory.CreateClient().SendAsync(request)).StatusCode;
+    }
+
+    [Fact]
+    public async Task GateAnswersByRole()
+    {
+        Assert.Equal(HttpStatusCode.Unauthorized, await GetAsync(null));
+        Assert.Equal(HttpStatusCode.Forbidden, await GetAsync(Token("guest")));
+        Assert.Equal(HttpStatusCode.NotFound, await GetAsync(Token(Claiming.CrewRole)));
+    }
+
+    [Fact]
+    public async Task TokenInFormFieldPasses()
+    {
+        var form = new FormUrlEncodedContent(new Dictionary<string, string> { ["access_token"] = Token(Claiming.CrewRole) });
+        Assert.Equal(HttpStatusCode.NotFound, (await TestApp.Factory.CreateClient().PostAsync("/", form)).StatusCode);
+    }
+
+    [Fact]
+    public async Task TokenSignedWithAnotherKeyIsRefused()
+    {
+        var config = TestApp.Get<IOptions<JwtConfiguration>>().Value;
+        var other = new TokenHandler(new JwtSecurityTokenHandler(), Options.Create(new JwtConfiguration
+            { Key = "another-key-of-at-least-thirty-two-bytes", Issuer = config.Issuer }));
+        Assert.Equal(HttpStatusCode.Unauthorized, await GetAsync(other.CreateToken("user-1", Claiming.CrewRole)));
+    }
+
+    [Fact]
+    public async Task CorsPreflightIsAnswered()
+    {
+        var request = new HttpRequestMessage(HttpMethod.Options, "/");
+        request.Headers.Add("Origin", "http://client.test");
+        request.Headers.Add("Access-Control-Request-Method", "GET");
+        var response = await TestApp.Factory.CreateClient().SendAsync(request);
+        Assert.Equal("*", response.Headers.GetValues("Access-Control-Allow-Origin").Single());
+    }
+
+    [Fact]
+    public async Task UserContextGivesTheRequestsUser()
+    {
+        using var factory = TestApp.Factory.WithWebHostBuilder(builder =>
+            builder.ConfigureServices(services => services.AddSingleton<IStartupFilter, EchoUser>()));
+        var request = new HttpRequestMessage(HttpMethod.Get, "/");
+        request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", Token(Claiming.CrewRole));
+        var response = await factory.CreateClient().SendAsync(request);
+        Assert.Equal("user-1 crew", await response.Content.ReadAsStringAsync());
+    }
+
+    /// <summary>
+    /// Ends the pipeline, after the crew gate, with the user that IUserContext gives.
+    /// </summary>
+    private class EchoUser : IStartupFilter
+    {
+        public Action<IApplicationBuilder> Configure(Action<IApplicationBuilder> next) => app =>
+        {
+            next(app);
+            app.Run(context =>
+            {
+                var user = context.RequestServices.GetRequiredService<IUserContext>();
+                return context.Response.WriteAsync($"{user.UserId} {user.RoleId}");
+            });
+        };
+    }
+}
