@@ -11,12 +11,15 @@ public class CrewGateTests
 {
     private static string Token(string role) => TestApp.Get<ITokenHandler>().CreateToken("user-1", role);
 
-    private static async Task<HttpStatusCode> GetAsync(string? token)
+    private static HttpRequestMessage Get(string? token)
     {
         var request = new HttpRequestMessage(HttpMethod.Get, "/");
         if (token != null) request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
-        return (await TestApp.Factory.CreateClient().SendAsync(request)).StatusCode;
+        return request;
     }
+
+    private static async Task<HttpStatusCode> GetAsync(string? token) =>
+        (await TestApp.Factory.CreateClient().SendAsync(Get(token))).StatusCode;
 
     [Fact]
     public async Task GateAnswersByRole()
@@ -57,9 +60,7 @@ public class CrewGateTests
     {
         using var factory = TestApp.Factory.WithWebHostBuilder(builder =>
             builder.ConfigureServices(services => services.AddSingleton<IStartupFilter, EchoUser>()));
-        var request = new HttpRequestMessage(HttpMethod.Get, "/");
-        request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", Token(Claiming.CrewRole));
-        var response = await factory.CreateClient().SendAsync(request);
+        var response = await factory.CreateClient().SendAsync(Get(Token(Claiming.CrewRole)));
         Assert.Equal("user-1 crew", await response.Content.ReadAsStringAsync());
     }
 
