@@ -28,7 +28,7 @@ public static class ServicesExtensions
         services.AddMelviLixCorsPolicy();
         services.AddHttpLogging(logging =>
         {
-            logging.LoggingFields = HttpLoggingFields.All;
+            logging.LoggingFields = HttpLoggingFields.All & ~HttpLoggingFields.RequestBody;
             logging.MediaTypeOptions.AddText("application/json");
 
             logging.RequestBodyLogLimit = 4096;

@@ -4,6 +4,8 @@ using Microsoft.Extensions.Options;
 using System.IdentityModel.Tokens.Jwt;
 using System.Net;
 using System.Net.Http.Headers;
+using System.Net.Http.Json;
+using Microsoft.Extensions.Logging.Testing;
 
 namespace MelviLix.WebApi.Tests;
 
@@ -64,6 +66,19 @@ public class CrewGateTests
         Assert.Equal("user-1 crew", await response.Content.ReadAsStringAsync());
     }
 
+    [Fact]
+    public async Task RequestBodyStaysOutOfTheLog()
+    {
+        using var factory = TestApp.Factory.WithWebHostBuilder(builder => builder.ConfigureServices(services =>
+            services.AddFakeLogging().AddSingleton<IStartupFilter, EchoBody>()));
+        var request = Get(Token(Claiming.CrewRole));
+        request.Method = HttpMethod.Post;
+        request.Content = JsonContent.Create(new { password = "login-secret" });
+        var response = await factory.CreateClient().SendAsync(request);
+        Assert.Contains("login-secret", await response.Content.ReadAsStringAsync());
+        Assert.DoesNotContain(factory.Services.GetFakeLogCollector().GetSnapshot(), log => log.Message.Contains("login-secret"));
+    }
+
     /// <summary>
     /// Ends the pipeline, after the crew gate, with the user that IUserContext gives.
     /// </summary>
@@ -77,6 +92,19 @@ public class CrewGateTests
                 var user = context.RequestServices.GetRequiredService<IUserContext>();
                 return context.Response.WriteAsync($"{user.UserId} {user.RoleId}");
             });
+        };
+    }
+
+    /// <summary>
+    /// Ends the pipeline, after the crew gate, by reading the request's body and sending it back.
+    /// </summary>
+    private class EchoBody : IStartupFilter
+    {
+        public Action<IApplicationBuilder> Configure(Action<IApplicationBuilder> next) => app =>
+        {
+            next(app);
+            app.Run(async context =>
+                await context.Response.WriteAsync(await new StreamReader(context.Request.Body).ReadToEndAsync()));
         };
     }
 }
