@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using Microsoft.Extensions.Logging.Testing;
+using Microsoft.AspNetCore.Mvc.Testing;
 
 namespace MelviLix.WebApi.Tests;
 
@@ -57,11 +58,21 @@ public class CrewGateTests
         Assert.Equal("*", response.Headers.GetValues("Access-Control-Allow-Origin").Single());
     }
 
+    /// <summary>
+    /// The program, its log collected, with its pipeline ended after the crew gate by the given handler.
+    /// </summary>
+    private static WebApplicationFactory<Program> EndingWith(RequestDelegate handler) =>
+        TestApp.Factory.WithWebHostBuilder(builder => builder.ConfigureServices(services =>
+            services.AddFakeLogging().AddSingleton<IStartupFilter>(new EndWith(handler))));
+
     [Fact]
     public async Task UserContextGivesTheRequestsUser()
     {
-        using var factory = TestApp.Factory.WithWebHostBuilder(builder =>
-            builder.ConfigureServices(services => services.AddSingleton<IStartupFilter, EchoUser>()));
+        using var factory = EndingWith(context =>
+        {
+            var user = context.RequestServices.GetRequiredService<IUserContext>();
+            return context.Response.WriteAsync($"{user.UserId} {user.RoleId}");
+        });
         var response = await factory.CreateClient().SendAsync(Get(Token(Claiming.CrewRole)));
         Assert.Equal("user-1 crew", await response.Content.ReadAsStringAsync());
     }
@@ -69,8 +80,8 @@ public class CrewGateTests
     [Fact]
     public async Task RequestBodyStaysOutOfTheLog()
     {
-        using var factory = TestApp.Factory.WithWebHostBuilder(builder => builder.ConfigureServices(services =>
-            services.AddFakeLogging().AddSingleton<IStartupFilter, EchoBody>()));
+        using var factory = EndingWith(async context =>
+            await context.Response.WriteAsync(await new StreamReader(context.Request.Body).ReadToEndAsync()));
         var request = Get(Token(Claiming.CrewRole));
         request.Method = HttpMethod.Post;
         request.Content = JsonContent.Create(new { password = "login-secret" });
@@ -79,32 +90,12 @@ public class CrewGateTests
         Assert.DoesNotContain(factory.Services.GetFakeLogCollector().GetSnapshot(), log => log.Message.Contains("login-secret"));
     }
 
-    /// <summary>
-    /// Ends the pipeline, after the crew gate, with the user that IUserContext gives.
-    /// </summary>
-    private class EchoUser : IStartupFilter
+    private class EndWith(RequestDelegate handler) : IStartupFilter
     {
         public Action<IApplicationBuilder> Configure(Action<IApplicationBuilder> next) => app =>
         {
             next(app);
-            app.Run(context =>
-            {
-                var user = context.RequestServices.GetRequiredService<IUserContext>();
-                return context.Response.WriteAsync($"{user.UserId} {user.RoleId}");
-            });
-        };
-    }
-
-    /// <summary>
-    /// Ends the pipeline, after the crew gate, by reading the request's body and sending it back.
-    /// </summary>
-    private class EchoBody : IStartupFilter
-    {
-        public Action<IApplicationBuilder> Configure(Action<IApplicationBuilder> next) => app =>
-        {
-            next(app);
-            app.Run(async context =>
-                await context.Response.WriteAsync(await new StreamReader(context.Request.Body).ReadToEndAsync()));
+            app.Run(handler);
         };
     }
 }
