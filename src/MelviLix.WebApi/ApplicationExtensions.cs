@@ -6,7 +6,7 @@ namespace MelviLix.WebApi;
 public static class ApplicationExtensions
 {
     /// <summary>
-    /// Enables MelviLix CORS policy using <see cref="IApplicationBuilder.UseCors(string)"/> 
+    /// Enables MelviLix CORS policy using <see cref="CorsMiddlewareExtensions.UseCors(IApplicationBuilder, string)"/> 
     /// </summary>
     /// <param name="app">Web Application</param>
     /// <returns>The same application, now with CORS enabled</returns>
