@@ -12,12 +12,12 @@ public interface IMemcachedCluster
     Task SetAsync(string key, string value, TimeSpan expiry);
 }
 
-public class MemcachedCluster(string[] hosts, NamespacingKeyFormatter keys, StringItemFormatter items)
+public class MemcachedCluster(string[] hosts, NamespacingKeyFormatter keyFormatter, StringItemFormatter itemFormatter)
     : IMemcachedCluster
 {
     public async Task<string?> GetAsync(string key)
     {
-        key = keys.Format(key);
+        key = keyFormatter.Format(key);
         using var client = await ConnectAsync(key);
         var stream = client.GetStream();
         await stream.WriteAsync(Encoding.ASCII.GetBytes($"get {key}\r\n"));
@@ -25,13 +25,13 @@ public class MemcachedCluster(string[] hosts, NamespacingKeyFormatter keys, Stri
         if (header[0] != "VALUE") return null;
         var data = new byte[int.Parse(header[3]) + 2];
         await stream.ReadExactlyAsync(data);
-        return items.Deserialize(data[..^2]);
+        return itemFormatter.Deserialize(data[..^2]);
     }
 
     public async Task SetAsync(string key, string value, TimeSpan expiry)
     {
-        key = keys.Format(key);
-        var data = items.Serialize(value);
+        key = keyFormatter.Format(key);
+        var data = itemFormatter.Serialize(value);
         using var client = await ConnectAsync(key);
         var stream = client.GetStream();
         byte[] request = [.. Encoding.ASCII.GetBytes($"set {key} 0 {(int)expiry.TotalSeconds} {data.Length}\r\n"), .. data, .. "\r\n"u8];
